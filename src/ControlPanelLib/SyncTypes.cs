@@ -1,0 +1,9 @@
+namespace ControlPanelLib
+{
+	public enum SyncTypes
+	{
+		NormalPanel,
+
+		SyncPanel
+	}
+}

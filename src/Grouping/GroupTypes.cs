@@ -1,0 +1,9 @@
+namespace Grouping
+{
+	public enum GroupTypes
+	{
+		DeviceGroup,
+
+		NGINGroup
+	}
+}

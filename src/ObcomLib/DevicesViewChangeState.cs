@@ -1,0 +1,11 @@
+namespace ObcomLib
+{
+	public enum DevicesViewChangeState
+	{
+		None,
+
+		DeviceView,
+
+		ModuleView
+	}
+}

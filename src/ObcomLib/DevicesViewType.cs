@@ -1,0 +1,9 @@
+namespace ObcomLib
+{
+	public enum DevicesViewType
+	{
+		DeviceView,
+
+		ModuleView
+	}
+}

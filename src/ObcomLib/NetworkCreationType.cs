@@ -1,0 +1,9 @@
+namespace ObcomLib
+{
+	public enum NetworkCreationType
+	{
+		Local,
+
+		Discovered
+	}
+}

@@ -1,0 +1,11 @@
+namespace ObcomLib
+{
+	public enum NetworkTransportTypes
+	{
+		Ethernet,
+
+		OneWire,
+
+		IpDevice
+	}
+}

@@ -1,0 +1,14 @@
+namespace ObcomLib
+{
+	public class cAlarmState
+	{
+		public enum State
+		{
+			Normal,
+
+			Warning,
+
+			Alarm
+		}
+	}
+}

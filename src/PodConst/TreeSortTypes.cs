@@ -1,0 +1,15 @@
+namespace PodConst
+{
+	public enum TreeSortTypes
+	{
+		AlphaNum,
+
+		FimwareModel,
+
+		BarName,
+
+		Id,
+
+		PresetName
+	}
+}
