@@ -1677,6 +1677,17 @@ namespace SystemViewLib
 			return module.ModuleIndex;
 		}
 
+		private uint? GetModuleIndex(ctlControlPanelBase panel)
+		{
+			var module = GetNetNodeModule(panel);
+			if (module == null)
+			{
+				return null;
+			}
+
+			return module.ModuleIndex;
+		}
+
 		private static void OnGroupRootBarDragEnter(object sender, DragEventArgs e)
 		{
 			if ((e.AllowedEffect &

@@ -1,0 +1,14 @@
+using System;
+
+namespace SystemViewLib
+{
+	public class ContextMenuEventArgs : EventArgs
+	{
+		public ContextMenuEventArgs(SystemViewBarBase bar)
+		{
+			Bar = bar;
+		}
+
+		public SystemViewBarBase Bar { get; private set; }
+	}
+}
