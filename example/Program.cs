@@ -136,7 +136,7 @@ namespace SystemViewExample
 			}
 		}
 
-		private static cVirtualNet Network(string name, NetworkTransportTypes transportType, string portname)
+		public static cVirtualNet Network(string name, NetworkTransportTypes transportType, string portname)
 		{
 			return new cVirtualNet
 			{
@@ -148,7 +148,7 @@ namespace SystemViewExample
 			};
 		}
 
-		private static cNetNode Node(cVirtualNet vnet, string name, string modelName, uint model, uint handle)
+		public static cNetNode Node(cVirtualNet vnet, string name, string modelName, uint model, uint handle)
 		{
 			var netNode = new cNetNode
 			{
