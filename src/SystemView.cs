@@ -2602,18 +2602,18 @@ namespace SystemViewLib
 		{
 			// Pick out all net nodes from selection.
 			var nodes = SelectedNetNodes.ToArray();
-			// Get "handle" of device.
-			var s = "H" + cObcom.GetDeviceAddress(nodes[0].DeviceHandle).ToString("X4");
-			// Convert to char array.
-			byte[] csts = new byte[5];
-			// Fills at most five ASCII bytes. An "H" prefix with a four-digit hex address uses all
-			// five, for example address 0x1A → "H001A". The first selected node's handle is used
-			// for every selected node.
-			Encoding.ASCII.GetBytes(s, 0, Math.Min(5, s.Length), csts, 0);
 			if (RenameDeviceEvent != null)
 			{
 				foreach (cNetNode node in nodes)
 				{
+					// Get "handle" of device.
+					var s = "H" + cObcom.GetDeviceAddress(node.DeviceHandle).ToString("X4");
+					// Convert to char array.
+					byte[] csts = new byte[5];
+					// Fills at most five ASCII bytes. An "H" prefix with a four-digit hex address uses
+					// all five, for example address 0x1A → "H001A". Each selected node gets the name
+					// of its own handle.
+					Encoding.ASCII.GetBytes(s, 0, Math.Min(5, s.Length), csts, 0);
 					RenameDeviceEvent(node, csts);
 					node.DeviceName = s;
 				}
@@ -3231,6 +3231,7 @@ namespace SystemViewLib
 			{
 				SystemViewBarBase bar = netbar.ChildBars[i];
 				netbar.ChildBars.RemoveAt(i);
+				SystemViewStrat.RemoveBar(bar);
 				components.Remove(bar);
 				bar.Dispose();
 			}
