@@ -67,7 +67,7 @@ namespace SystemViewLib.Tests
 		}
 
 		/// <summary>
-		/// A network added to the view with its bars.
+		/// A network added to the view with its bars, laid out.
 		/// </summary>
 		public cVirtualNet AddNetwork(string name, NetworkTransportTypes transportType, params string[] deviceNames)
 		{
@@ -78,6 +78,7 @@ namespace SystemViewLib.Tests
 			}
 			View.AddNetwork(vnet);
 			View.AddBars(vnet);
+			Sorted();
 			return vnet;
 		}
 
