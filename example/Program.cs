@@ -215,7 +215,7 @@ namespace SystemViewExample
 					// A closed panel of an offline device takes its bars with it.
 					if (panel.Dismissed && netNode.OfflineDevice)
 					{
-						SystemView.RemovePanel(panel, true, true);
+						SystemView.RemovePanel(panel, false, true);
 					}
 				};
 			}

@@ -137,6 +137,14 @@ namespace SystemViewLib.Tests
 			return menu;
 		}
 
+		/// <summary>
+		/// Drops the bar on the target, as the end of a drag of it does.
+		/// </summary>
+		public static void Drop(Control target, SystemViewBarBase bar)
+		{
+			Call(target, "OnDragDrop", new DragEventArgs(new DataObject(bar), 0, 0, 0, DragDropEffects.Link, DragDropEffects.Link));
+		}
+
 		public static MenuItem Item(Menu menu, string text)
 		{
 			return menu.MenuItems.Cast<MenuItem>().First(item => item.Text.TrimEnd('.') == text);
