@@ -37,6 +37,7 @@ namespace SystemViewLib.Tests
 				Assert.True(ethernetBar.Top < ethernetBar.ChildBars[0].Top && ethernetBar.ChildBars[0].Top < ethernetBar.ChildBars[1].Top);
 				Assert.True(ethernetBar.ChildBars[1].Top < stageBar.Top && stageBar.Top < stageBar.ChildBars[0].Top);
 				Assert.Equal(3, counts.Last());
+				Assert.Equal(stageBar.ChildBars[0].Bottom - 1 + SystemView.BarMargin, SystemView.GroupsBar.Top);
 
 				harness.Click(ethernetBar, x: 8);
 				Harness.Sorted();
@@ -47,6 +48,36 @@ namespace SystemViewLib.Tests
 				Harness.Sorted();
 				Assert.True(ethernetBar.ChildBars[0].Visible);
 				Assert.True(ethernetBar.ChildBars[1].Bottom < stageBar.Top);
+			}
+		}
+
+		[Fact]
+		public void J3_DevicesSortByNameOrTypeFromTheNetworkMenu()
+		{
+			using (var harness = new Harness())
+			{
+				var sortTypes = new List<PodConst.TreeSortTypes>();
+				harness.View.ChangeDevicesViewSortTypeEvent += sortType => sortTypes.Add(sortType);
+				cVirtualNet stage = ObcomNetwork("Stage", NetworkTransportTypes.OneWire);
+				Harness.Node(stage, "Bravo", 1, 1);
+				Harness.Node(stage, "Alpha", 2, 2);
+				Harness.Node(stage, "Charlie", 3, 1);
+				harness.View.AddNetwork(stage);
+				harness.View.AddBars(stage);
+				Harness.Sorted();
+				NetworkBar bar = harness.View.FindNetworkBar(stage);
+				Assert.Equal(new[] { "Charlie", "Bravo", "Alpha" }, bar.ChildBars.Select(child => child.Text));
+
+				harness.Click(bar);
+				Harness.Item(Harness.Item(harness.RightClick(bar), "Sort"), "Device Type").PerformClick();
+				Harness.Sorted();
+
+				Assert.Equal(new[] { "Alpha", "Charlie", "Bravo" }, bar.ChildBars.Select(child => child.Text));
+				Assert.True(bar.ChildBars[0].Top < bar.ChildBars[1].Top && bar.ChildBars[1].Top < bar.ChildBars[2].Top);
+				Assert.Equal(PodConst.TreeSortTypes.FimwareModel, sortTypes.Single());
+				System.Windows.Forms.Menu sort = Harness.Item(harness.RightClick(bar), "Sort");
+				Assert.False(Harness.Item(sort, "Device Name").Checked);
+				Assert.True(Harness.Item(sort, "Device Type").Checked);
 			}
 		}
 

@@ -40,6 +40,24 @@ namespace SystemViewLib.Tests
 		}
 
 		[Fact]
+		public void PropertiesListTheSelectionUpToTheFirstOfflineNode()
+		{
+			using (var harness = new Harness())
+			{
+				harness.AddNetwork("Stage", NetworkTransportTypes.OneWire, "A", "B", "C");
+				harness.Bar("B").NetNodeModule.NetNode.OfflineDevice = true;
+				List<cNetNode> selectedNodes = null;
+				harness.View.PropertiesViewEvent += (nodes, vnets, selected) => selectedNodes = selected;
+				harness.Click(harness.Bar("A"));
+				harness.Click(harness.Bar("B"), keys: "ctrl");
+				harness.Click(harness.Bar("C"), keys: "ctrl");
+				Harness.Item(harness.RightClick(harness.Bar("C")), "Properties").PerformClick();
+
+				Assert.Equal(new[] { "A" }, selectedNodes.Select(node => node.DeviceName));
+			}
+		}
+
+		[Fact]
 		public void DeviceMenuItemsFollowTheSelectionAlarmsAndIgnorePasswords()
 		{
 			using (var harness = new Harness())
