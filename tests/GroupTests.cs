@@ -28,6 +28,7 @@ namespace SystemViewLib.Tests
 				harness.Click(harness.Bar("C"));
 				Harness.Drop(root, harness.Bar("C"));
 				Assert.Equal(new[] { "A", "B", "C" }, root.ChildBars.Select(bar => bar.Text));
+				Assert.All(stage.AssignedNetwork.NetNodes, node => Assert.Equal(cGroup.AllParamCategories, node.GetGroupParamCategories(0)));
 
 				harness.Click(harness.Bar("A"));
 				Harness.AnswerDialog("Cancel");
@@ -84,22 +85,17 @@ namespace SystemViewLib.Tests
 				GroupRootBar[] roots = SystemView.GroupsBar.GroupRootBars.ToArray();
 
 				harness.Click(roots[0]);
-				Assert.Equal(new[] { "Delete Group", "Rename Group" }, Visible(harness.RightClick(roots[0])));
+				Assert.Equal(new[] { "Delete Group", "Rename Group" }, Harness.Visible(harness.RightClick(roots[0])));
 				harness.Click(roots[1], keys: "ctrl");
-				Assert.Equal(new[] { "Delete Groups" }, Visible(harness.RightClick(roots[1])));
+				Assert.Equal(new[] { "Delete Groups" }, Harness.Visible(harness.RightClick(roots[1])));
 			}
 
 			using (var harness = new Harness(modules: true))
 			{
 				GroupRootBar root = SystemView.GroupsBar.GroupRootBars.First();
 				harness.Click(root);
-				Assert.Equal(new[] { "Rename Group" }, Visible(harness.RightClick(root)));
+				Assert.Equal(new[] { "Rename Group" }, Harness.Visible(harness.RightClick(root)));
 			}
-		}
-
-		private static IEnumerable<string> Visible(Menu menu)
-		{
-			return menu.MenuItems.Cast<MenuItem>().Where(item => item.Visible).Select(item => item.Text.TrimEnd('.'));
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
@@ -150,6 +151,11 @@ namespace SystemViewLib.Tests
 			return menu.MenuItems.Cast<MenuItem>().First(item => item.Text.TrimEnd('.') == text);
 		}
 
+		public static IEnumerable<string> Visible(Menu menu)
+		{
+			return menu.MenuItems.Cast<MenuItem>().Where(item => item.Visible).Select(item => item.Text.TrimEnd('.'));
+		}
+
 		/// <summary>
 		/// Answers the next modal dialog: answer gets the dialog, and the button with this text
 		/// is clicked.
@@ -199,7 +205,7 @@ namespace SystemViewLib.Tests
 			}
 		}
 
-		private static System.Collections.Generic.IEnumerable<Control> Descendants(Control control)
+		private static IEnumerable<Control> Descendants(Control control)
 		{
 			return control.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(Descendants(child)));
 		}

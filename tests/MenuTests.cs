@@ -66,12 +66,12 @@ namespace SystemViewLib.Tests
 				SystemViewBarBase amp = harness.Bar("Amp");
 				amp.NetNodeModule.NetNode.AlarmsLevelDisable = true;
 				Menu menu = harness.RightClick(amp);
-				Assert.Equal(new[] { "Load Firmware", "Rename Device", "Properties", "Enable All Incidents", "Launch Panels", "Wink" }, Visible(menu));
+				Assert.Equal(new[] { "Load Firmware", "Rename Device", "Properties", "Enable All Incidents", "Launch Panels", "Wink" }, Harness.Visible(menu));
 
 				harness.View.IgnorePasswords = true;
 				harness.Click(harness.Bar("Dsp"), keys: "ctrl");
 				menu = harness.RightClick(harness.Bar("Dsp"));
-				Assert.Equal(new[] { "Properties", "Launch Panels", "Wink", "Create New Device Group", "Apply Handle Name(s)" }, Visible(menu));
+				Assert.Equal(new[] { "Properties", "Launch Panels", "Wink", "Create New Device Group", "Apply Handle Name(s)" }, Harness.Visible(menu));
 			}
 		}
 
@@ -172,11 +172,6 @@ namespace SystemViewLib.Tests
 				Assert.Equal(new[] { "bridge Bridge 2", "network Stage Stage 2" }, raised);
 				Assert.Equal("IP 2", harness.View.FindNetworkBar(ipDevices).NetworkName);
 			}
-		}
-
-		private static IEnumerable<string> Visible(Menu menu)
-		{
-			return menu.MenuItems.Cast<MenuItem>().Where(item => item.Visible).Select(item => item.Text.TrimEnd('.'));
 		}
 	}
 }
