@@ -72,7 +72,7 @@ namespace SystemViewExample
 			SystemView.RenameNetworkEvent += (portname, newName) => Print("RenameNetworkEvent", portname + " " + newName);
 			SystemView.RoutingWinkEvent += (sender, e) => Print("RoutingWinkEvent", e.DeviceHandle.ToString("X8"));
 			SystemView.SetDeviceCountEvent += (sender, e) => Print("SetDeviceCountEvent", e.Count);
-			SystemView.StartLoaderEvent += (sender, e) => Print("StartLoaderEvent", SystemView.SelectedNetNode.DeviceName);
+			SystemView.StartLoaderEvent += (sender, e) => Print("StartLoaderEvent", Names(SystemView.SelectedNetNodes));
 			SystemView.WinkEvent += (sender, e) => Print("WinkEvent", e.WinkEventType);
 
 			SystemView.SetSystemViewDevView();
@@ -83,7 +83,7 @@ namespace SystemViewExample
 
 		/// <summary>
 		/// An Ethernet network of three devices, one a group member and one repeating another's
-		/// handle; a OneWire network with a disconnected device and an NGIN device; an IP-device
+		/// handle (so two answered at one address); a OneWire network with a disconnected device and an NGIN device; an IP-device
 		/// network; an offline network with one offline device.
 		/// </summary>
 		public void AddSampleSystem()
@@ -95,6 +95,7 @@ namespace SystemViewExample
 			Node(ethernet, "Amp Copy", "AMP-2", 2, 0x00010002);
 			SystemView.EthernetNodeVnet = ethernet;
 			SystemView.AddEthernetBar();
+			SystemView.DevicesDiscoveredSameIPAddress = true;
 
 			var oneWire = Network("Stage", NetworkTransportTypes.OneWire, "COM1");
 			Node(oneWire, "Monitor Amp", "AMP-1", 1, 0x00020001).Connected = false;
@@ -236,6 +237,7 @@ namespace SystemViewExample
 		private void OnRouteMessage(object sender, RouteMessageEventArgs e)
 		{
 			sMsg request = e.Msg;
+			Print("RouteMessageEvent", request.Source.ToString("X") + " -> " + request.Destination.ToString("X8"));
 			uint? moduleIndex = request.Data.Length > 0 ? request.Data[0] : (uint?)null;
 			bool routed = SystemView.NetNodes.Any(netNode => netNode.DeviceHandle == request.Destination
 				&& _routedModules.Contains(new NetNodeModule(netNode, moduleIndex)));

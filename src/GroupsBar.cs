@@ -236,9 +236,11 @@ namespace SystemViewLib
 
 		#endregion
 
+		/// <summary>
+		/// The root bars are shown or hidden when the expand delegate lays the view out again.
+		/// </summary>
 		protected override void OnBarExpandedChanged()
 		{
-			SortGroupRootBars();
 			_systemView.RequestBarExpandCollapse();
 		}
 
