@@ -62,10 +62,7 @@ namespace SystemViewLib.Tests
 				Harness.Node(stage, "Bravo", 1, 1);
 				Harness.Node(stage, "Alpha", 2, 2);
 				Harness.Node(stage, "Charlie", 3, 1);
-				harness.View.AddNetwork(stage);
-				harness.View.AddBars(stage);
-				Harness.Sorted();
-				NetworkBar bar = harness.View.FindNetworkBar(stage);
+				NetworkBar bar = harness.Show(stage);
 				Assert.Equal(new[] { "Charlie", "Bravo", "Alpha" }, bar.ChildBars.Select(child => child.Text));
 
 				harness.Click(bar);

@@ -77,10 +77,19 @@ namespace SystemViewLib.Tests
 			{
 				Node(vnet, deviceName, _nextDeviceHandle++);
 			}
+			Show(vnet);
+			return vnet;
+		}
+
+		/// <summary>
+		/// Adds the network and its bars to the view, lets the layout run and returns its bar.
+		/// </summary>
+		public NetworkBar Show(cVirtualNet vnet)
+		{
 			View.AddNetwork(vnet);
 			View.AddBars(vnet);
 			Sorted();
-			return vnet;
+			return View.FindNetworkBar(vnet);
 		}
 
 		public SystemViewBarBase Bar(cNetNode netNode, uint? moduleIndex = null)

@@ -20,9 +20,7 @@ namespace SystemViewLib.Tests
 				cVirtualNet stage = Stage(harness, "Rack", "Main", "Sub");
 				Harness.Node(stage, "Plain", 7);
 				Harness.Node(stage, "Other", 8);
-				harness.View.AddNetwork(stage);
-				harness.View.AddBars(stage);
-				Harness.Sorted();
+				harness.Show(stage);
 
 				Assert.Equal(Enumerable.Range(1, 12).Select(i => i + ": Group " + i), SystemView.GroupsBar.GroupRootBars.Select(bar => bar.Text));
 				Assert.Equal(new[] { "2 unsupported device(s)", "Rack: Sub", "Rack: Main" }, harness.View.FindNetworkBar(stage).ChildBars.Select(bar => bar.Text));
@@ -40,9 +38,7 @@ namespace SystemViewLib.Tests
 				cVirtualNet stage = Stage(harness, "Rack", "In 1", "In 2");
 				cNetNode rack = stage.AssignedNetwork.NetNodes[0];
 				rack.SetGroupModuleMembership(0, 1, true);
-				harness.View.AddNetwork(stage);
-				harness.View.AddBars(stage);
-				Harness.Sorted();
+				harness.Show(stage);
 				var first = (ModuleBar)harness.Bar(rack, 0);
 				var second = (ModuleBar)harness.Bar(rack, 1);
 
@@ -76,10 +72,7 @@ namespace SystemViewLib.Tests
 				rackB.IsNgin = true;
 				rackB.DeviceInfo.NumIns = 1;
 				rackB.ModuleNames.Add("Mid");
-				harness.View.AddNetwork(stage);
-				harness.View.AddBars(stage);
-				Harness.Sorted();
-				NetworkBar bar = harness.View.FindNetworkBar(stage);
+				NetworkBar bar = harness.Show(stage);
 				Assert.Equal(new[] { "Rack B: Mid", "Rack A: Zeta", "Rack A: Alpha" }, bar.ChildBars.Select(child => child.Text));
 
 				harness.Click(bar);
