@@ -2915,8 +2915,7 @@ namespace SystemViewLib
 			MousedownTimer.Stop();
 			try
 			{
-				Control ctl = GetChildAtPoint(PointToClient(MousePosition));
-				var c1 = ctl as UserControl;
+				SystemViewBarBase c1 = BarAtMouse;
 
 				if (c1 != null)
 				{
@@ -2925,7 +2924,7 @@ namespace SystemViewLib
 						return;
 					}
 
-					c1.ContextMenu.Show(c1, PointToClient(MousePosition));
+					c1.ContextMenu.Show(c1, c1.PointToClient(MousePosition));
 				}
 			}
 			catch (Exception exc)

@@ -133,6 +133,34 @@ namespace SystemViewLib.Tests
 		}
 
 		[Fact]
+		public void HoldingTheLeftButtonOnANetworkBarOpensItsMenuAndAClickDoesNot()
+		{
+			using (var harness = new Harness())
+			{
+				NetworkBar bar = harness.View.FindNetworkBar(harness.AddNetwork("Stage", NetworkTransportTypes.OneWire, "Amp"));
+				var popups = new List<Control>();
+				bar.ContextMenu.Popup += (sender, e) =>
+				{
+					popups.Add(bar.ContextMenu.SourceControl);
+					var timer = new Timer { Interval = 50 };
+					timer.Tick += (o, args) =>
+					{
+						timer.Dispose();
+						System.Diagnostics.Process.Start("xdotool", "key Escape").WaitForExit();
+					};
+					timer.Start();
+				};
+
+				harness.Click(bar);
+				Harness.Pump(1500);
+				Assert.Empty(popups);
+				Harness.Call(bar, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 40, bar.Height / 2, 0));
+				Harness.Pump(1500);
+				Assert.Equal(new Control[] { bar }, popups);
+			}
+		}
+
+		[Fact]
 		public void NetworkMenuPopupDisablesRenameOnEthernetAndDeleteOnIpDevices()
 		{
 			using (var harness = new Harness())
