@@ -248,20 +248,27 @@ namespace SystemViewExample
 		private void OnUpdateGroupPanel(cGroup group, bool paramType, bool showit)
 		{
 			Print("UpdateGroupPanelEvent", group.GroupNumber);
-			var panel = new ctlControlPanelBase { DeviceName = group.GroupName, Group = group, GroupType = group.GroupType };
-			group.Panel = panel;
-			panel.VisibleChanged += (o, args) =>
+			var panel = group.Panel as ctlControlPanelBase;
+			if (panel == null)
 			{
-				// A closed group panel is forgotten, so the next launch makes a new one.
-				if (panel.Dismissed)
+				panel = new ctlControlPanelBase { Group = group, GroupType = group.GroupType };
+				group.Panel = panel;
+				panel.VisibleChanged += (o, args) =>
 				{
-					SystemView.RemovePanel(panel, false, true);
-				}
-			};
+					// A closed group panel is forgotten, so the next launch makes a new one.
+					if (panel.Dismissed)
+					{
+						SystemView.RemovePanel(panel, false, true);
+					}
+				};
+			}
+			panel.DeviceName = group.GroupName;
 			if (showit)
 			{
+				panel.Dismissed = false;
 				panel.Show();
 			}
+			SystemView.UpdateGroupBars();
 		}
 	}
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Forms;
+using ControlPanelLib;
 using Grouping;
 using ObcomLib;
 using PodConst;
@@ -57,6 +59,26 @@ namespace SystemViewLib.Tests
 				harness.View.UseMsg(new sMsg { Source = rack.DeviceHandle, Destination = second.BarHandle, Data = new byte[] { 0 } });
 				SystemViewBarBase member = SystemView.GroupsBar.GroupRootBars.First().ChildBars.Single();
 				Assert.Equal("Rack: In 2 (incidents ignored)", member.Text);
+			}
+		}
+
+		[Fact]
+		public void ModulesDroppedOnAGroupShowUnderItAndShareItsOnePanel()
+		{
+			using (var harness = new Harness(modules: true))
+			{
+				cVirtualNet stage = Stage(harness, "Rack", "In 1", "In 2");
+				harness.Show(stage);
+				GroupRootBar[] roots = SystemView.GroupsBar.GroupRootBars.ToArray();
+				foreach (uint index in new uint[] { 0, 1 })
+				{
+					harness.Click(harness.Bar(stage.AssignedNetwork.NetNodes[0], index));
+					Harness.Drop(roots[1], harness.Bar(stage.AssignedNetwork.NetNodes[0], index));
+				}
+
+				Assert.Single(Application.OpenForms.OfType<ctlControlPanelBase>(), panel => panel.Group == roots[1].Group);
+				Assert.Equal(2, roots[1].ChildBars.Count);
+				Assert.All(roots[1].ChildBars, bar => Assert.True(bar.Visible && bar.Top > roots[1].Top && bar.Top < roots[2].Top));
 			}
 		}
 
