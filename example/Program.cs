@@ -64,7 +64,7 @@ namespace SystemViewExample
 			SystemView.EnableDisableAlarms += (sender, e) => Print("EnableDisableAlarms", Names(SystemView.SelectedNetNodes));
 			SystemView.GroupsBarExpandedContractedEvent += (sender, e) => Print("GroupsBarExpandedContractedEvent", string.Empty);
 			SystemView.SetPanelFocusEvent += panel => Print("SetPanelFocusEvent", panel == null ? "no panel" : panel.DeviceName);
-			SystemView.LaunchMultiplePanelsEvent += (sender, e) => Print("LaunchMultiplePanelsEvent", Names(e.NetNodeModules.Select(module => module.NetNode)));
+			SystemView.LaunchMultiplePanelsEvent += (sender, e) => Print("LaunchMultiplePanelsEvent", Names(e.NetNodeModules.Where(module => module.NetNode != null).Select(module => module.NetNode)));
 			SystemView.NetworkPropertiesEvent += (sender, vnet) => Print("NetworkPropertiesEvent", vnet.Networkname);
 			SystemView.RenameDeviceEvent += (netnode, newName) => Print("RenameDeviceEvent", netnode.DeviceName + " -> '" + System.Text.Encoding.ASCII.GetString(newName) + "'");
 			SystemView.RenameEtherbridgeNetworkEvent += newName => Print("RenameEtherbridgeNetworkEvent", newName);

@@ -610,6 +610,7 @@ namespace SystemViewLib
 			NetworkContextMenu.MenuItems.Add(miOnline);
 			NetworkContextMenu.MenuItems.Add(_miDeleteNetwork);
 			NetworkContextMenu.MenuItems.Add(miNetworkProperties);
+			NetworkContextMenu.MenuItems.Add(new MenuItem(Strings.LaunchPanels, OnNetworkLaunchAllEventHandler));
 			NetworkContextMenu.MenuItems.Add(_miSortDevices);
 			NetworkContextMenu.Popup += NetworkContextMenu_Popup;
 

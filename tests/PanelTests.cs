@@ -53,6 +53,23 @@ namespace SystemViewLib.Tests
 		}
 
 		[Fact]
+		public void NetworkMenuLaunchesThePanelsOfThatNetworksDevicesOnly()
+		{
+			using (var harness = new Harness())
+			{
+				cVirtualNet stage = harness.AddNetwork("Stage", NetworkTransportTypes.OneWire, "A", "B");
+				harness.AddNetwork("Bridge", NetworkTransportTypes.Ethernet, "C");
+				var launched = new List<string>();
+				harness.View.LaunchMultiplePanelsEvent += (sender, e) => launched.AddRange(e.NetNodeModules.Select(module => module.NetNode.DeviceName));
+
+				harness.Click(harness.Bar("C"));
+				Harness.Item(harness.RightClick(harness.View.FindNetworkBar(stage)), "Launch Panels").PerformClick();
+
+				Assert.Equal(new[] { "A", "B" }, launched.OrderBy(name => name));
+			}
+		}
+
+		[Fact]
 		public void J10_BarsFollowTheirPanels()
 		{
 			using (var harness = new Harness(online: true))
