@@ -255,7 +255,8 @@ namespace SystemViewExample
 				group.Panel = panel;
 				panel.VisibleChanged += (o, args) =>
 				{
-					// A closed group panel is forgotten, so the next launch makes a new one.
+					// A closed device group panel is forgotten, so the next launch makes a new one; a
+					// module group keeps its panel, which the next update shows again.
 					if (panel.Dismissed)
 					{
 						SystemView.RemovePanel(panel, false, true);
