@@ -68,12 +68,13 @@ namespace SystemViewLib.Tests
 			using (var harness = new Harness(modules: true))
 			{
 				cVirtualNet stage = Stage(harness, "Rack", "In 1", "In 2");
+				cNetNode rack = stage.AssignedNetwork.NetNodes[0];
 				harness.Show(stage);
 				GroupRootBar[] roots = SystemView.GroupsBar.GroupRootBars.ToArray();
 				foreach (uint index in new uint[] { 0, 1 })
 				{
-					harness.Click(harness.Bar(stage.AssignedNetwork.NetNodes[0], index));
-					Harness.Drop(roots[1], harness.Bar(stage.AssignedNetwork.NetNodes[0], index));
+					harness.Click(harness.Bar(rack, index));
+					Harness.Drop(roots[1], harness.Bar(rack, index));
 				}
 
 				Assert.Single(Application.OpenForms.OfType<ctlControlPanelBase>(), panel => panel.Group == roots[1].Group);
