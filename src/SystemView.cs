@@ -1569,8 +1569,13 @@ namespace SystemViewLib
 					}
 				}
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				PodConst.PodConst.TraceWriteLine(ex);
+			}
+			finally
+			{
+				base.Dispose(disposing);
 			}
 		}
 

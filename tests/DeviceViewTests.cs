@@ -48,6 +48,9 @@ namespace SystemViewLib.Tests
 				Harness.Sorted();
 				Assert.True(ethernetBar.ChildBars[0].Visible);
 				Assert.True(ethernetBar.ChildBars[1].Bottom < stageBar.Top);
+
+				harness.View.Dispose();
+				Assert.True(harness.View.IsDisposed && ethernetBar.ChildBars[0].IsDisposed);
 			}
 		}
 
