@@ -857,8 +857,10 @@ namespace SystemViewLib
 
 		public void AttachPanel(ctlControlPanelBase panel, cNetNode netnode)
 		{
+			panel.NameEvent -= panel_NameEvent;
 			panel.NameEvent += panel_NameEvent;
 
+			panel.AlarmsDisabledEvent -= panel_AlarmsDisabled;
 			panel.AlarmsDisabledEvent += panel_AlarmsDisabled;
 
 			InvalidateBars(netnode);
