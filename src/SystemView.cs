@@ -222,8 +222,10 @@ namespace SystemViewLib
 				if (toolStripButton != null && toolStripButton.CheckOnClick && toolStripButton.Checked)
 				{
 					Rectangle bounds = new Rectangle(Point.Empty, e.Item.Size);
-					Pen selectionPen = new Pen(Color.White, 2f) { Alignment = PenAlignment.Inset };
-					e.Graphics.DrawRectangle(selectionPen, bounds);
+					using (Pen selectionPen = new Pen(Color.White, 2f) { Alignment = PenAlignment.Inset })
+					{
+						e.Graphics.DrawRectangle(selectionPen, bounds);
+					}
 				}
 				else
 					base.OnRenderButtonBackground(e);
