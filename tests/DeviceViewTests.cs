@@ -9,7 +9,7 @@ namespace SystemViewLib.Tests
 	public class DeviceViewTests
 	{
 		[Fact]
-		public void J1_NetworksShowTheirDevicesInSortOrderAndCollapse()
+		public void NetworksShowTheirDevicesInSortOrderAndCollapse()
 		{
 			using (var harness = new Harness())
 			{
@@ -55,7 +55,7 @@ namespace SystemViewLib.Tests
 		}
 
 		[Fact]
-		public void J3_DevicesSortByNameOrTypeFromTheNetworkMenu()
+		public void DevicesSortByNameOrTypeFromTheNetworkMenu()
 		{
 			using (var harness = new Harness())
 			{

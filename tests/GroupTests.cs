@@ -10,7 +10,7 @@ namespace SystemViewLib.Tests
 	public class GroupTests
 	{
 		[Fact]
-		public void J8_DeviceGroupsAreCreatedFilledRenamedShownAndDeleted()
+		public void DeviceGroupsAreCreatedFilledRenamedShownAndDeleted()
 		{
 			using (var harness = new Harness())
 			{

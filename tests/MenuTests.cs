@@ -10,7 +10,7 @@ namespace SystemViewLib.Tests
 	public class MenuTests
 	{
 		[Fact]
-		public void J6_DeviceMenuRenamesAndRaisesItsEvents()
+		public void DeviceMenuRenamesAndRaisesItsEvents()
 		{
 			using (var harness = new Harness())
 			{
@@ -99,7 +99,7 @@ namespace SystemViewLib.Tests
 		}
 
 		[Fact]
-		public void J7_NetworkMenuRenamesLocatesGoesOnlineShowsPropertiesAndDeletes()
+		public void NetworkMenuRenamesLocatesGoesOnlineShowsPropertiesAndDeletes()
 		{
 			using (var harness = new Harness())
 			{

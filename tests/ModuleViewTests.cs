@@ -15,7 +15,7 @@ namespace SystemViewLib.Tests
 	public class ModuleViewTests
 	{
 		[Fact]
-		public void J2_ModuleViewShowsTwelveGroupsAModuleBarPerInputAndCountsTheRest()
+		public void ModuleViewShowsTwelveGroupsAModuleBarPerInputAndCountsTheRest()
 		{
 			using (var harness = new Harness(modules: true))
 			{
@@ -31,7 +31,7 @@ namespace SystemViewLib.Tests
 		}
 
 		[Fact]
-		public void J12_BarsAskUnderTheirHandlesAndRepliesReachModuleAndGroupBars()
+		public void BarsAskUnderTheirHandlesAndRepliesReachModuleAndGroupBars()
 		{
 			using (var harness = new Harness(modules: true, online: true))
 			{
@@ -109,7 +109,7 @@ namespace SystemViewLib.Tests
 		}
 
 		[Fact]
-		public void J11_BarsAndGroupsAreRemovedAndTheViewRebuiltInTheOtherMode()
+		public void BarsAndGroupsAreRemovedAndTheViewRebuiltInTheOtherMode()
 		{
 			using (var harness = new Harness())
 			{

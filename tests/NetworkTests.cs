@@ -11,7 +11,7 @@ namespace SystemViewLib.Tests
 	public class NetworkTests
 	{
 		[Fact]
-		public void J9_OfflineBarsComeAndGoWithTheirPanelsAndTheirNetwork()
+		public void OfflineBarsComeAndGoWithTheirPanelsAndTheirNetwork()
 		{
 			using (var harness = new Harness())
 			{
@@ -40,7 +40,7 @@ namespace SystemViewLib.Tests
 		}
 
 		[Fact]
-		public void J13_NetworkBarsDrawTheirStatus()
+		public void NetworkBarsDrawTheirStatus()
 		{
 			using (var harness = new Harness())
 			{

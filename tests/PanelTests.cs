@@ -12,7 +12,7 @@ namespace SystemViewLib.Tests
 	public class PanelTests
 	{
 		[Fact]
-		public void J5_PanelsLaunchOnceAgainAfterDismissalAndNeverForADisconnectedNode()
+		public void PanelsLaunchOnceAgainAfterDismissalAndNeverForADisconnectedNode()
 		{
 			using (var harness = new Harness())
 			{
@@ -70,7 +70,7 @@ namespace SystemViewLib.Tests
 		}
 
 		[Fact]
-		public void J10_BarsFollowTheirPanels()
+		public void BarsFollowTheirPanels()
 		{
 			using (var harness = new Harness(online: true))
 			{

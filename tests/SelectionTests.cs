@@ -10,7 +10,7 @@ namespace SystemViewLib.Tests
 	public class SelectionTests
 	{
 		[Fact]
-		public void J4_ClicksSelectBarsAndTellTheHost()
+		public void ClicksSelectBarsAndTellTheHost()
 		{
 			using (var harness = new Harness())
 			{
