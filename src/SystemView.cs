@@ -290,7 +290,7 @@ namespace SystemViewLib
 			get
 			{
 				return
-					(from bar in SystemViewStrat.SystemViewBars.Cast<SystemViewBarBase>()
+					(from bar in SystemViewStrat.SystemViewBars
 						where !(bar is UnsupportedDevicesBar)
 						select bar.NetNodeModule.NetNode).ToList();
 			}
@@ -389,7 +389,7 @@ namespace SystemViewLib
 
 				if (SelectedBars.Count > 0)
 				{
-					nodes.AddRange((from bar in SystemViewStrat.SystemViewBars.Cast<SystemViewBarBase>().Where(bar => !(bar is UnsupportedDevicesBar)).Where(bar => bar.BarFocused) select bar.NetNodeModule.NetNode));
+					nodes.AddRange((from bar in SystemViewStrat.SystemViewBars.Where(bar => !(bar is UnsupportedDevicesBar)).Where(bar => bar.BarFocused) select bar.NetNodeModule.NetNode));
 				}
 
 				return nodes;
@@ -491,7 +491,7 @@ namespace SystemViewLib
 		{
 			get
 			{
-				return (from bar in SystemViewStrat.SystemViewBars.Cast<SystemViewBarBase>().Where(bar => !(bar is UnsupportedDevicesBar))
+				return (from bar in SystemViewStrat.SystemViewBars.Where(bar => !(bar is UnsupportedDevicesBar))
 						select bar.NetNodeModule).ToList();
 			}
 		}
@@ -520,7 +520,7 @@ namespace SystemViewLib
 
 				if (SelectedBars.Count > 0)
 				{
-					nodeModules.AddRange(from bar in SystemViewStrat.SystemViewBars.Cast<SystemViewBarBase>()
+					nodeModules.AddRange(from bar in SystemViewStrat.SystemViewBars
 										.Where(bar => !(bar is UnsupportedDevicesBar)).Where(bar => bar.BarFocused) select bar.NetNodeModule);
 				}
 
@@ -889,7 +889,7 @@ namespace SystemViewLib
 		public void devbar_MouseDoubleClick(object sender, MouseEventArgs e)
 		{
 			SystemViewBarBase bar = sender as SystemViewBarBase;
-			NetNodeModule netNodeModule = ((SystemViewBarBase)sender).NetNodeModule;
+			NetNodeModule netNodeModule = bar.NetNodeModule;
 			const bool showIt = true;
 			const SyncTypes syncType = SyncTypes.NormalPanel;
 			LaunchPanel(bar, netNodeModule, showIt, syncType);
@@ -1678,13 +1678,12 @@ namespace SystemViewLib
 
 		private static uint? GetModuleBarIndex(SystemViewBarBase bar)
 		{
-			if (bar == null || !(bar is ModuleBarBase))
+			if (!(bar is ModuleBarBase))
 			{
 				return null;
 			}
 
-			var module = (bar as ModuleBarBase).NetNodeModule;
-			return module.ModuleIndex;
+			return bar.NetNodeModule.ModuleIndex;
 		}
 
 		private uint? GetModuleIndex(ctlControlPanelBase panel)
@@ -2074,7 +2073,7 @@ namespace SystemViewLib
 			}
 
 			List<GroupRootBar> groupsBars =
-				SelectedBars.Cast<SystemViewBarBase>().Select(virtbar => virtbar as GroupRootBar).Where(
+				SelectedBars.Select(virtbar => virtbar as GroupRootBar).Where(
 					grpBar => grpBar != null && grpBar.Group != null).ToList();
 			List<cGroup> groups = groupsBars.Select(grpBar => grpBar.Group).ToList();
 
@@ -2138,7 +2137,7 @@ namespace SystemViewLib
 		private NetNodeModule GetNetNodeModule(ctlControlPanelBase panel)
 		{
 			return (
-					from bar in SystemViewStrat.SystemViewBars.Cast<SystemViewBarBase>()
+					from bar in SystemViewStrat.SystemViewBars
 					select
 						new
 						{
@@ -2588,7 +2587,7 @@ namespace SystemViewLib
 				{
 					if (panel != null)
 					{
-						Control parent = ((Control)panel).Parent;
+						Control parent = panel.Parent;
 						if (parent != null)
 						{
 							parent.BringToFront();
