@@ -451,10 +451,7 @@ namespace SystemViewLib
 		{
 			get
 			{
-				Point pc = PointToClient(MousePosition);
-				SystemViewBarBase s = GetBarAtPointEx(this, pc);
-
-				return s;
+				return GetBarAtPointEx(this, PointToClient(MousePosition));
 			}
 		}
 
@@ -721,11 +718,7 @@ namespace SystemViewLib
 					}
 					else if (cNetNode.ViewModeNowOrRequested() == DevicesViewType.DeviceView)
 					{
-						cNetNode tmpNetNode = netNode;
-						var module = new NetNodeModule(tmpNetNode, null);
-						SystemViewBarBase deviceBar = new DeviceBar(module);
-						SystemViewBarContainer netbar = nBar;
-						AddSystemViewBar(deviceBar, netbar);
+						AddSystemViewBar(new DeviceBar(new NetNodeModule(netNode, null)), nBar);
 					}
 					else
 					{
@@ -734,13 +727,8 @@ namespace SystemViewLib
 							// An NGIN node gets one ModuleBar per instance, from 0 to NumIns-1.
 							for (uint i = 0; i < netNode.DeviceInfo.NumIns; i++)
 							{
-								var tmpNetNode = netNode;
-								uint? tmpInstanceIndex = i;
-								var module = new NetNodeModule(tmpNetNode, tmpInstanceIndex);
-								var moduleBar = new ModuleBar(module);
-								SystemViewBarBase deviceBar = moduleBar;
-								SystemViewBarContainer netbar = nBar;
-								AddSystemViewBar(deviceBar, netbar);
+								var moduleBar = new ModuleBar(new NetNodeModule(netNode, i));
+								AddSystemViewBar(moduleBar, nBar);
 								moduleBar.SortRequiredEvent += Bar_SortRequiredEvent;
 							}
 						}
@@ -752,9 +740,7 @@ namespace SystemViewLib
 							if (nBar.UnsupportedDevicesBar == null)
 							{
 								nBar.UnsupportedDevicesBar = new UnsupportedDevicesBar();
-								SystemViewBarBase unsupportedDevicesBar = nBar.UnsupportedDevicesBar;
-								SystemViewBarContainer netbar = nBar;
-								AddSystemViewBar(unsupportedDevicesBar, netbar);
+								AddSystemViewBar(nBar.UnsupportedDevicesBar, nBar);
 							}
 							nBar.UnsupportedDevicesBar.UnsupportedDevicesCount = x;
 						}
@@ -889,10 +875,7 @@ namespace SystemViewLib
 		public void devbar_MouseDoubleClick(object sender, MouseEventArgs e)
 		{
 			SystemViewBarBase bar = sender as SystemViewBarBase;
-			NetNodeModule netNodeModule = bar.NetNodeModule;
-			const bool showIt = true;
-			const SyncTypes syncType = SyncTypes.NormalPanel;
-			LaunchPanel(bar, netNodeModule, showIt, syncType);
+			LaunchPanel(bar, bar.NetNodeModule, true, SyncTypes.NormalPanel);
 		}
 
 		public NetworkBar FindNetworkBar(cVirtualNet vnet)
@@ -1060,11 +1043,7 @@ namespace SystemViewLib
 			{
 				if (SelectedNetNodeModules.Count > 0)
 				{
-					SystemViewBarBase bar = null;
-					NetNodeModule netNodeModule = SelectedNetNodeModules[0];
-					const bool showIt = true;
-					const SyncTypes syncType = SyncTypes.NormalPanel;
-					LaunchPanel(bar, netNodeModule, showIt, syncType);
+					LaunchPanel(null, SelectedNetNodeModules[0], true, SyncTypes.NormalPanel);
 				}
 			}
 		}
@@ -1971,8 +1950,7 @@ namespace SystemViewLib
 		{
 			if (cNetNode.ViewModeNowOrRequested() == DevicesViewType.DeviceView)
 			{
-				bool haveChk = GroupsBar.FindDevices(SelectedNetNodeModules);
-				if (haveChk)
+				if (GroupsBar.FindDevices(SelectedNetNodeModules))
 				{
 					if (SystemLog.QuestionDialog(ControlPanelLib.Resources.SystemView_DragDevicesToGroupV2_ThisDeviceAlreadyInAGroup, ControlPanelLib.Resources.SystemView_DragDevicesToGroupV2_Add_Device_To_Group) == DialogResult.Cancel)
 					{
@@ -2007,8 +1985,7 @@ namespace SystemViewLib
 					else if (dropTarget is DeviceBarBase)
 					{
 						// Last resort: see if device is in a group bar.
-						var deviceBar = dropTarget as DeviceBarBase;
-						groupRootBar = GroupsBar.FindGroupRootBar(deviceBar as DeviceGroupBar);
+						groupRootBar = GroupsBar.FindGroupRootBar(dropTarget as DeviceGroupBar);
 					}
 				}
 				progress.ProgressValue += 1;//do this last
@@ -2107,11 +2084,7 @@ namespace SystemViewLib
 			// Only Y is shifted into the child panel's coordinates. The panels sit at X=0 inside
 			// their parent, so X needs no change.
 			p = new Point(p.X, p.Y - childPanel.Location.Y);
-			Control grandchild = childPanel.GetChildAtPoint(p);
-
-			var grandchildTreeBar = grandchild as SystemViewBarBase;
-
-			return grandchildTreeBar;
+			return childPanel.GetChildAtPoint(p) as SystemViewBarBase;
 		}
 
 		private SystemViewBarBase GetBarAtPointEx(Control ctl, Point p)
@@ -2128,10 +2101,7 @@ namespace SystemViewLib
 				return child as SystemViewBarBase;
 			}
 
-			Point lc = new Point(p.X, p.Y - child.Location.Y);
-			SystemViewBarBase s = GetBarAtPointEx(child, lc);
-
-			return s;
+			return GetBarAtPointEx(child, new Point(p.X, p.Y - child.Location.Y));
 		}
 
 		private NetNodeModule GetNetNodeModule(ctlControlPanelBase panel)
@@ -2166,8 +2136,7 @@ namespace SystemViewLib
 		{
 			foreach (NetworkBar netBar in NetworkBars)
 			{
-				List<SystemViewBarBase> netbarChildBars = netBar.ChildBars;
-				if (netbarChildBars.Any(bar => bar == barToFind))
+				if (netBar.ChildBars.Any(bar => bar == barToFind))
 				{
 					return netBar;
 				}
@@ -2175,8 +2144,7 @@ namespace SystemViewLib
 
 			foreach (GroupRootBar groupBar in GroupsBar.GroupRootBars)
 			{
-				List<SystemViewBarBase> ctlGroupChildBars = groupBar.ChildBars;
-				if (ctlGroupChildBars.Any(bar => bar == barToFind))
+				if (groupBar.ChildBars.Any(bar => bar == barToFind))
 				{
 					return groupBar;
 				}
@@ -2772,9 +2740,7 @@ namespace SystemViewLib
 
 				if (grpBar != null && grpBar.Group != null)
 				{
-					const bool moduleType = false;
-					const bool showIt = true;
-					LaunchGroupPanel(grpBar.Group, moduleType, showIt);
+					LaunchGroupPanel(grpBar.Group, false, true);
 				}
 				GroupsBar.SortGroupRootBars();
 			}
@@ -2900,8 +2866,7 @@ namespace SystemViewLib
 				{
 					if (frmObj.ShowDialog(this) == DialogResult.OK)
 					{
-						string newName = frmObj.NewName;
-						RenameNetwork(bar.VirtualNetwork, newName);
+						RenameNetwork(bar.VirtualNetwork, frmObj.NewName);
 					}
 				}
 			}
@@ -3776,11 +3741,8 @@ namespace SystemViewLib
 				}
 			}
 
-			int next;
-			next = locptr;
-			SetGroupsBarLocation(next);
-			var posOfTop = new Point(position.X, -position.Y);
-			_scrollablePanel.AutoScrollPosition = posOfTop;
+			SetGroupsBarLocation(locptr);
+			_scrollablePanel.AutoScrollPosition = new Point(position.X, -position.Y);
 			_scrollablePanel.AutoScroll = true;
 			_sortRequired = false;
 			if (_timerSortDelay != null)
@@ -3867,13 +3829,10 @@ namespace SystemViewLib
 			{
 				if (!MouseDownRect.Contains(e.X, e.Y))
 				{
-					Point p = LastmouseDownPoint;
-					SystemViewBarBase bar = GetBarAtPoint(p);
+					SystemViewBarBase bar = GetBarAtPoint(LastmouseDownPoint);
 					if (bar != null && bar.Parent != null)
 					{
-						object dragSource = this;
-						SystemViewBarBase draggedBar = bar;
-						DeviceBarMouseMove(dragSource, draggedBar);
+						DeviceBarMouseMove(this, bar);
 					}
 				}
 			}
@@ -3917,9 +3876,7 @@ namespace SystemViewLib
 			}
 			if (bar != null)
 			{
-				object dragSource = sender;
-				SystemViewBarBase draggedBar = bar;
-				DeviceBarMouseMove(dragSource, draggedBar);
+				DeviceBarMouseMove(sender, bar);
 			}
 		}
 
