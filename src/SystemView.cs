@@ -751,7 +751,7 @@ namespace SystemViewLib
 				cGroup group = null;
 				// Device view checks 16 group slots and module view checks 12. The j index is
 				// passed on as the group index.
-				for (int i = cNetNode.ViewModeNowOrRequested() == DevicesViewType.DeviceView ? 16 : 12, j = 0; j < i; j++)
+				for (int i = cNetNode.ViewModeNowOrRequested() == DevicesViewType.DeviceView ? cNetNode.GroupSlots : 12, j = 0; j < i; j++)
 				{
 					if (cNetNode.ViewModeNowOrRequested() == DevicesViewType.ModuleView)
 					{
@@ -2821,9 +2821,7 @@ namespace SystemViewLib
 
 			if (groupRootBar != null && groupRootBar.Group != null)
 			{
-				int nameLen = cNetNode.ViewModeNowOrRequested() == DevicesViewType.DeviceView
-					? 12
-					: 12;
+				const int nameLen = 12;
 				using (var frmObj = new FrmRename(groupRootBar.Group.GroupName,
 													string.Format("{0} {1}", Strings.strFrmRenameGroupCaption,
 																groupRootBar.Group.GroupNumber),
@@ -3777,8 +3775,7 @@ namespace SystemViewLib
 		private static int RepositionBar(int xloc, ref int yloc, ItemBar bar)
 		{
 			Point oldPoint = bar.Location;
-			// Item bars are indented 10 px past xloc; TreeItemIndentation has the same value.
-			var newPoint = new Point(xloc + 10, yloc);
+			var newPoint = new Point(xloc + TreeItemIndentation, yloc);
 
 			if (newPoint.X != oldPoint.X || newPoint.Y != oldPoint.Y)
 			{
