@@ -478,7 +478,7 @@ namespace SystemViewLib
 
 		private ContextMenu GroupContextMenu { get; set; }
 
-		private Point LastmouseDownPoint { get; set; }
+		private Point LastMouseDownPoint { get; set; }
 
 		private Rectangle MouseDownRect { get; set; }
 
@@ -704,13 +704,13 @@ namespace SystemViewLib
 				}
 			}
 
-			var x = 0;
+			var unsupportedCount = 0;
 			foreach (cNetNode netNode in network.NetNodes)
 			{
-				bool tst = netNode.GotDeviceProperties;
-				var dChk = nBar.ContainsNetNode(netNode);
+				bool gotDeviceProperties = netNode.GotDeviceProperties;
+				var hasBar = nBar.ContainsNetNode(netNode);
 
-				if (tst && !dChk)
+				if (gotDeviceProperties && !hasBar)
 				{
 					if (nBar.ContainsHandle(netNode))
 					{
@@ -734,15 +734,15 @@ namespace SystemViewLib
 						}
 						else
 						{
-							// x counts non-NGIN nodes added in this call only. An earlier call's
-							// count on the same network is overwritten, not added to.
-							x += 1;
+							// unsupportedCount counts non-NGIN nodes added in this call only. An
+							// earlier call's count on the same network is overwritten, not added to.
+							unsupportedCount += 1;
 							if (nBar.UnsupportedDevicesBar == null)
 							{
 								nBar.UnsupportedDevicesBar = new UnsupportedDevicesBar();
 								AddSystemViewBar(nBar.UnsupportedDevicesBar, nBar);
 							}
-							nBar.UnsupportedDevicesBar.UnsupportedDevicesCount = x;
+							nBar.UnsupportedDevicesBar.UnsupportedDevicesCount = unsupportedCount;
 						}
 					}
 					netNode.NeedsTreeUpdate = false;
@@ -2002,21 +2002,21 @@ namespace SystemViewLib
 
 				if (groupRootBar != null)
 				{
-					var tmpGroup = groupRootBar.Group;
-					if (tmpGroup != null)
+					var group = groupRootBar.Group;
+					if (group != null)
 					{
-						GroupsBar.AddNodesToGroup(tmpGroup, SelectedNetNodeModules);
+						GroupsBar.AddNodesToGroup(group, SelectedNetNodeModules);
 						progress.ProgressValue += 1;//do this last
 
 						foreach (NetNodeModule module in SelectedNetNodeModules)
 						{
-							module.NetNode.SetGroupPrimary(tmpGroup.GroupNumber - 1, false);
+							module.NetNode.SetGroupPrimary(group.GroupNumber - 1, false);
 						}
 						progress.ProgressValue += 1;//do this last
 
 						if (cNetNode.ViewModeNowOrRequested() == DevicesViewType.ModuleView && UpdateGroupPanelEvent != null)
 						{
-							UpdateGroupPanelEvent(tmpGroup, true, true);
+							UpdateGroupPanelEvent(group, true, true);
 						}
 						progress.ProgressValue += 1;//do this last
 					}
@@ -2269,9 +2269,9 @@ namespace SystemViewLib
             this._groupsPanel.Name = "_groupsPanel";
             this._groupsPanel.Size = new System.Drawing.Size(255, 100);
             this._groupsPanel.TabIndex = 3;
-            this._groupsPanel.Click += new System.EventHandler(this.PanelB_Click);
-            this._groupsPanel.DragDrop += new System.Windows.Forms.DragEventHandler(this.PanelB_DragDrop);
-            this._groupsPanel.DragEnter += new System.Windows.Forms.DragEventHandler(this.PanelB_DragEnter);
+            this._groupsPanel.Click += new System.EventHandler(this.GroupsPanel_Click);
+            this._groupsPanel.DragDrop += new System.Windows.Forms.DragEventHandler(this.GroupsPanel_DragDrop);
+            this._groupsPanel.DragEnter += new System.Windows.Forms.DragEventHandler(this.GroupsPanel_DragEnter);
             // 
             // ViewControlBar
             // 
@@ -2586,12 +2586,12 @@ namespace SystemViewLib
 					// Get "handle" of device.
 					var s = "H" + cObcom.GetDeviceAddress(node.DeviceHandle).ToString("X4");
 					// Convert to char array.
-					byte[] csts = new byte[5];
+					byte[] nameBytes = new byte[5];
 					// Fills at most five ASCII bytes. An "H" prefix with a four-digit hex address uses
 					// all five, for example address 0x1A → "H001A". Each selected node gets the name
 					// of its own handle.
-					Encoding.ASCII.GetBytes(s, 0, Math.Min(5, s.Length), csts, 0);
-					RenameDeviceEvent(node, csts);
+					Encoding.ASCII.GetBytes(s, 0, Math.Min(5, s.Length), nameBytes, 0);
+					RenameDeviceEvent(node, nameBytes);
 					node.DeviceName = s;
 				}
 			}
@@ -2887,16 +2887,16 @@ namespace SystemViewLib
 			MousedownTimer.Stop();
 			try
 			{
-				SystemViewBarBase c1 = BarAtMouse;
+				SystemViewBarBase bar = BarAtMouse;
 
-				if (c1 != null)
+				if (bar != null)
 				{
-					if (c1.ContextMenu == null)
+					if (bar.ContextMenu == null)
 					{
 						return;
 					}
 
-					c1.ContextMenu.Show(c1, c1.PointToClient(MousePosition));
+					bar.ContextMenu.Show(bar, bar.PointToClient(MousePosition));
 				}
 			}
 			catch (Exception exc)
@@ -3093,17 +3093,17 @@ namespace SystemViewLib
 			SystemViewIsCurrent = true;
 		}
 
-		private void PanelB_Click(object sender, EventArgs e)
+		private void GroupsPanel_Click(object sender, EventArgs e)
 		{
 			SystemViewIsCurrent = true;
 		}
 
-		private void PanelB_DragDrop(object sender, DragEventArgs e)
+		private void GroupsPanel_DragDrop(object sender, DragEventArgs e)
 		{
 			UnpackDropObject(sender, e);
 		}
 
-		private void PanelB_DragEnter(object sender, DragEventArgs e)
+		private void GroupsPanel_DragEnter(object sender, DragEventArgs e)
 		{
 			if ((e.AllowedEffect &
 				 DragDropEffects.Link) != 0)
@@ -3815,7 +3815,7 @@ namespace SystemViewLib
 				MouseDownRect = new Rectangle(new Point(e.X - (SystemInformation.DragSize.Width / 2),
 													e.Y - (SystemInformation.DragSize.Height / 2)),
 											SystemInformation.DragSize);
-				LastmouseDownPoint = PointToClient(Cursor.Position);
+				LastMouseDownPoint = PointToClient(Cursor.Position);
 			}
 		}
 
@@ -3826,7 +3826,7 @@ namespace SystemViewLib
 			{
 				if (!MouseDownRect.Contains(e.X, e.Y))
 				{
-					SystemViewBarBase bar = GetBarAtPoint(LastmouseDownPoint);
+					SystemViewBarBase bar = GetBarAtPoint(LastMouseDownPoint);
 					if (bar != null && bar.Parent != null)
 					{
 						DeviceBarMouseMove(this, bar);
@@ -3958,11 +3958,11 @@ namespace SystemViewLib
 		private void WinkNetworkGroup(object sender, NetworkBar bar)
 		{
 			cNetNode lastNetnode = null;
-			foreach (SystemViewBarBase netnode in bar.ChildBars.Where(device => device.NetNodeModule.NetNode != null))
+			foreach (SystemViewBarBase deviceBar in bar.ChildBars.Where(device => device.NetNodeModule.NetNode != null))
 			{
-				if (netnode.NetNodeModule != null)
+				if (deviceBar.NetNodeModule != null)
 				{
-					cNetNode n = netnode.NetNodeModule.NetNode;
+					cNetNode n = deviceBar.NetNodeModule.NetNode;
 					if (n != null
 						&& lastNetnode != n)
 					{
