@@ -2106,26 +2106,12 @@ namespace SystemViewLib
 
 		private NetNodeModule GetNetNodeModule(ctlControlPanelBase panel)
 		{
-			return (
-					from bar in SystemViewStrat.SystemViewBars
-					select
-						new
-						{
-							bar,
-							netNode = bar.NetNodeModule.NetNode
-						}
-					into barNode
-					where barNode.netNode != null
-					select
-						new
-						{
-							barNode,
-							barPanel = barNode.netNode.NetNodeViewStrat.GetPanel(barNode.bar.NetNodeModule) as ctlControlPanelBase
-						}
-						into barWithPanel
-						where barWithPanel.barPanel == panel
-						select
-							barWithPanel.barNode.bar.NetNodeModule).FirstOrDefault();
+			return (from bar in SystemViewStrat.SystemViewBars
+					let netNode = bar.NetNodeModule.NetNode
+					where netNode != null
+					let barPanel = netNode.NetNodeViewStrat.GetPanel(bar.NetNodeModule) as ctlControlPanelBase
+					where barPanel == panel
+					select bar.NetNodeModule).FirstOrDefault();
 		}
 
 		/// <summary>
@@ -3408,7 +3394,7 @@ namespace SystemViewLib
 
 			bool ctrlHeld = ctrlKeyHeld && !shiftKeyHeld;
 
-			bool shiftHeld = (ctrlKeyHeld) ? false : shiftKeyHeld;
+			bool shiftHeld = !ctrlKeyHeld && shiftKeyHeld;
 
 			if (leftClicked)
 			{
