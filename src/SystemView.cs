@@ -2050,8 +2050,7 @@ namespace SystemViewLib
 			}
 
 			List<GroupRootBar> groupsBars =
-				SelectedBars.Select(virtbar => virtbar as GroupRootBar).Where(
-					grpBar => grpBar != null && grpBar.Group != null).ToList();
+				SelectedBars.OfType<GroupRootBar>().Where(grpBar => grpBar.Group != null).ToList();
 			List<cGroup> groups = groupsBars.Select(grpBar => grpBar.Group).ToList();
 
 			DragDropEffects dragDropEffect = DoDragDrop(groups, DragDropEffects.Move);
